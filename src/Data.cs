@@ -81,4 +81,34 @@ namespace WRA
 
         public ExpectedValueItem() { }
     }
+
+    /// <summary>
+    /// NumID and NumID_Nation are the decimal numbers packed in typeCompDescr. Type is the class
+    /// ID (ht, mt, lt, td, spg).
+    /// </summary>
+    public class DataTank
+    {
+        [XmlAttribute("ID")]
+        public string ID { get; set; }
+        [XmlAttribute("NumID")]
+        public string NumID { get; set; }
+        [XmlAttribute("NumID_Nation")]
+        public string NumID_Nation { get; set; }
+        [XmlAttribute("Tier")]
+        public double Tier { get; set; }
+        [XmlAttribute("Type")]
+        public string Type { get; set; }
+
+        public DataTank() { }
+    }
+
+    public class DataItem
+    {
+        [XmlAttribute("ID")]
+        public string ID { get; set; }
+        [XmlAttribute("NumID")]
+        public string NumID { get; set; }
+
+        public DataItem() { }
+    }
 }

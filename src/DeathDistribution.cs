@@ -54,4 +54,24 @@ namespace WRA
             this.Count = 1;
         }
     }
+
+    /// <summary>
+    /// One death position: how often the player was the ID-th of his team (Team) or of all
+    /// players (Total) to die. Counts start at 0.
+    /// </summary>
+    public class DeathDistributionItem
+    {
+        public string ID { get; set; }
+        public string Name { get; set; }
+        public double Count_Team { get; set; }
+        public double Count_Total { get; set; }
+        public double Percentage_Team { get; set; }
+        public double Percentage_Total { get; set; }
+
+        public DeathDistributionItem(string id, string name)
+        {
+            this.ID = id;
+            this.Name = name;
+        }
+    }
 }

@@ -530,7 +530,7 @@ namespace WRA
 
         private void BT_ShowFileOnDisk_Click(object sender, RoutedEventArgs e)
         {
-            GetMainWindow().ShowSelectedReplaysInFolder();
+            GetMainWindow().ShowReplayInFolder(replay);
         }
 
         // EXPORT

@@ -459,7 +459,7 @@ namespace WRA
 
         private void StartStatWorker(bool excel, bool completereplay)
         {
-            if (worker.IsBusy != true)
+            if (worker_stats.IsBusy != true)
             {
                 SetProgressOverlayVisibilities(true, true, true, true);
                 Border_Loading.Visibility = System.Windows.Visibility.Visible;
@@ -556,7 +556,7 @@ namespace WRA
         {
             string tempdata = current;
             tempdata += header + "\n";
-            tempdata += statitemsource;
+            tempdata += statitemsource + ";";
             tempdata += Properties.Strings.Header_Battles;
             if (settings.Export.Stats.ExportWins)
                 tempdata += string.Format(";{0};{1};{2}", Properties.Strings.Text_Wins, Properties.Strings.Text_Draws, Properties.Strings.Text_Defeats);
@@ -592,7 +592,7 @@ namespace WRA
                     tempdata += string.Format(";{0};{1}", stat.CompleteBattles.Percentage, stat.IncompleteBattles.Percentage);
                 tempdata = AddReplayToStatsExcelString(tempdata + ";", r);
 
-                if (worker.CancellationPending == true)
+                if (worker_stats.CancellationPending == true)
                 {
                     e.Cancel = true;
                     e.Result = new object[] { arguments };
@@ -879,7 +879,7 @@ namespace WRA
             }
             else
             {
-                if (MessageBox.Show(string.Format(Properties.Strings.Error_FolderMissing_Generic_OptionSelect, settings.Export.Chat.Folder_Replays)) == MessageBoxResult.Yes)
+                if (MessageBox.Show(string.Format(Properties.Strings.Error_FolderMissing_Generic_OptionSelect, settings.Export.Chat.Folder_Replays), "", MessageBoxButton.YesNo) == MessageBoxResult.Yes)
                 {
                     SelectChatExportFolder();
                 }
@@ -927,7 +927,7 @@ namespace WRA
 
             for (int i = 0; i < replays.Count; i++)
             {
-                if (worker.CancellationPending == true)
+                if (worker_chat.CancellationPending == true)
                 {
                     e.Cancel = true;
                     return;

@@ -406,7 +406,7 @@ namespace WRA
         {
             WRALog.WriteInfo("Setting up execution time item list");
             List<ExecutionTimeItem> ets = new List<ExecutionTimeItem>();
-            ets.Add(new ExecutionTimeItem("parser_dorlalia", "dorlalia' parser"));
+            ets.Add(new ExecutionTimeItem("parser_phalynx", "phalynx' parser"));
             ets.Add(new ExecutionTimeItem("prepare_parserdata", "preparing data from parser"));
             ets.Add(new ExecutionTimeItem("parsing_main_blocks", "parsing main blocks"));
             ets.Add(new ExecutionTimeItem("playerlist", "getting list of players"));
@@ -448,7 +448,7 @@ namespace WRA
                     WRALog.WriteInfo("Updating target list of replays with new files, removing existing files from replay list to check");
 
                     // Already-loaded files are matched by full path, ignoring case.
-                    files.RemoveAll(x => targetlist.Any(y => string.Equals(y.file, x, StringComparison.CurrentCultureIgnoreCase)));
+                    files.RemoveAll(x => targetlist.Any(y => string.Equals(y.filename, x, StringComparison.CurrentCultureIgnoreCase)));
                 }
                 else
                     WRALog.WriteInfo("Loading all valid replays, not just updating new ones");
@@ -688,7 +688,7 @@ namespace WRA
 
             for (int i = 0; i < replays.Count; i++)
             {
-                if (worker.CancellationPending)
+                if (worker_chat.CancellationPending)
                 {
                     e.Cancel = true;
                     return;

@@ -113,8 +113,7 @@ namespace WRA
 			try
 			{
 				replay.GameVersion = block_01_json.GetStringWithFallback("-", "clientVersionFromXml");
-				replay.GameVersion
-					.Replace("\\u00a", " ");
+				replay.GameVersion = replay.GameVersion.Replace("\u00a0", " ");
 				replay.version = GetIntGameVersion(replay.GameVersion);
 			}
 			catch (Exception e)
@@ -308,7 +307,7 @@ namespace WRA
 											player.Achievements.Add(achv);
 									}
 								}
-								RampageTank rTank = vehicleInfo.GetRampageTank(player, cnt);
+								RampageTank rTank = player.GetRampageTank(cnt);
 
 								rTank.ID = cnt.ToString();
 								rTank.CapPoints = vehicleInfo.GetDouble("capturePoints");
@@ -429,7 +428,7 @@ namespace WRA
 								rTank.Gold.Parse_JObject(vehicleinfo);
 								rTank.XP.Parse_JObject(vehicleinfo, replay.Player.IsPremium);
 
-								foreach (JToken jtoken in Vehicles["dossierPopUps"].Children())
+								foreach (JToken jtoken in vehicleinfo["dossierPopUps"].Children())
 								{
 									string popupkey = jtoken.First.ToString();
 									// Each popup is a key/value pair. The entry with key "295"

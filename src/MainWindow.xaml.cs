@@ -73,6 +73,12 @@ namespace WRA {
                 // named controls. Setting WindowState before it lets the window open maximized
                 // directly.
                 InitializeComponent();
+                HookUpEventHandlers();
+                // DG_Favorites gets a copy of each DG_Replays column, so both grids have the same
+                // columns in the same order.
+                foreach(DataGridTextColumn column in DG_Replays.Columns) {
+                    DG_Favorites.Columns.Add(new DataGridTextColumn() { Header = column.Header, Binding = column.Binding, SortMemberPath = column.SortMemberPath });
+                }
                 // On first run there is no stored column data, so it is seeded from the grid's
                 // XAML columns before LoadColumnData applies it.
                 if(settings.Columns.Count == 0) {
@@ -132,6 +138,8 @@ namespace WRA {
             settings.Window.Width = Width;
 
             SaveColumnData(false);
+            settings.SortItems_Replays = DG_Replays.GenerateSortingItemList(settings.SaveSorting);
+            settings.SortItems_Favorites = DG_Favorites.GenerateSortingItemList(settings.SaveSorting);
             XMLManager.Save(settings);
             XMLManager.Save(filtersettings);
             XMLManager.Save(data);
@@ -154,9 +162,6 @@ namespace WRA {
                 XMLManager.Save(favoritedata, WRAStatic.CacheFile_Favorites);
             }
 
-            // The sort state is saved into settings here, after XMLManager.Save(settings) above.
-            settings.SortItems_Replays = DG_Replays.GenerateSortingItemList(settings.SaveSorting);
-            settings.SortItems_Favorites = DG_Favorites.GenerateSortingItemList(settings.SaveSorting);
             // restart is set only by HandleChangeOfLanguage, which has already started the
             // language switch program.
             if(restart) {
@@ -242,7 +247,7 @@ namespace WRA {
             CB_CurrentRegion.ItemsSource = settings.ServerRegions;
             // First throws when ServerRegions has no region with that ID. The region list must
             // always contain the current region.
-            CB_CurrentRegion.SelectedItem = settings.ServerRegions.First(x => x.ID == settings.CurrentRegion.ID);
+            CB_CurrentRegion.SelectedItem = settings.ServerRegions.First(x => x.ID == settings.CurrentRegionID);
 
             List<LocalizationItem> languageitems = new List<LocalizationItem>();
             // A language is offered only if its neutral culture has an XML file under data\lang.
@@ -263,6 +268,7 @@ namespace WRA {
             // need a region, not just a language.
             CB_CurrentCulture.ItemsSource = System.Globalization.CultureInfo.GetCultures(System.Globalization.CultureTypes.SpecificCultures).OrderBy(x => x.DisplayName);
             CB_CurrentUICulture.ItemsSource = languageitems;
+            CB_Grouping_Property.ItemsSource = GetPossibleGroupingProperties();
 
             // Type is derived from SortMemberPath so the column list can be sorted and grouped by
             // it below.

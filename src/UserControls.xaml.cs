@@ -221,14 +221,14 @@ namespace WRA
         }
         /// <summary>
         /// Scales the raw stat into the unit shown to the user before comparing. A stat of 0.253
-        /// with "%" becomes 25.3, and 2048 with "kb" becomes 2. "=" and "&lt;&gt;" compare doubles
+        /// with "%" becomes 25.3, and 2048 with "KB" becomes 2. "=" and "&lt;&gt;" compare doubles
         /// exactly. An unknown operator rejects.
         /// </summary>
         private bool PassesSingleFilterWithSingleItem(double val, string suffix, FilterValueSubItem fvsi)
         {
             double orgval = val;
             if (suffix == "%") orgval *= 100d;
-            else if (suffix == "kb") orgval /= 1024d;
+            else if (suffix == WRAStatic.Suffix_Filter_Kb) orgval /= 1024d;
 
             if (fvsi.Operator == ">" && orgval > fvsi.Value) return true;
             if (fvsi.Operator == ">=" && orgval >= fvsi.Value) return true;

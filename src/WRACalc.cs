@@ -519,7 +519,7 @@ namespace WRA
         /// Every selected item must be a Player, or the cast throws. A null grid gives an empty
         /// list.
         /// </summary>
-        public static List<Player> GetSelectedPlayers(DataGrid dg)
+        public static List<Player> GetSelectedPlayers(this DataGrid dg)
         {
             List<Player> selectedplayers = new List<Player>();
 

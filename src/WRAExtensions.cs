@@ -228,10 +228,9 @@ namespace WRA
             }
 
             // The loop above turned each escaped byte into a single char. Turning those chars back
-            // into bytes through the system ANSI code page and decoding the bytes as UTF-8 rejoins
-            // multibyte sequences, so \xc3\xa9 ends up as é. This relies on the code page mapping
-            // each such char back to its own byte value.
-            string newResult = System.Text.Encoding.UTF8.GetString(System.Text.Encoding.Default.GetBytes(result));
+            // into bytes through Latin-1, which maps each char back to its own byte value, and
+            // decoding the bytes as UTF-8 rejoins multibyte sequences, so \xc3\xa9 ends up as é.
+            string newResult = System.Text.Encoding.UTF8.GetString(System.Text.Encoding.GetEncoding(28591).GetBytes(result));
 
 
             return newResult; 
@@ -301,7 +300,7 @@ namespace WRA
             if (jo.ExistsAndHasValue("autoEquipCost")) gold.AutoEquip =  (-1) * Convert.ToDouble(jo["autoEquipCost"][1].ToString());
             if (jo.ExistsAndHasValue("autoLoadCost")) gold.AutoLoad = (-1) * Convert.ToDouble(jo["autoLoadCost"][1].ToString());
             if (jo.ExistsValue("eventGold")) gold.Event = jo.GetDouble("eventGold");
-            if (jo.ExistsValue("gold")) gold.Profit = jo.GetDouble("gold");
+            if (jo.ExistsValue("gold")) gold.Base = jo.GetDouble("gold");
   
             // Costs are negative, so adding them lowers Profit.
             gold.Profit += (gold.AutoEquip + gold.AutoLoad);
@@ -318,8 +317,8 @@ namespace WRA
 
             double multi = isprem ? xp.Modifier * xp.PremiumModifier : xp.Modifier;
 
-            jo.Parse_JObject_CrewXP(xp.Crew);
-            jo.Parse_JObject_FreeXP(xp.Free);
+            xp.Crew.Parse_JObject_CrewXP(jo);
+            xp.Free.Parse_JObject_FreeXP(jo);
 
             // Dividing by the combined factor brings the penalty back to its value before
             // multipliers. Example: on a premium account, daily factor 20 (2) and premium factor
@@ -356,7 +355,7 @@ namespace WRA
                 else xp.Total = xp.Base * xp.Modifier + xp.Achievement + xp.Event + xp.Penalty;
             }
 
-            xp.Free.EventBonusDictionary = jo.GetEventBonusDictionary("eventXPFactor100List");
+            xp.EventBonusDictionary = jo.GetEventBonusDictionary("eventXPFactor100List");
 
             if (jo.ExistsAndHasValue("xpByTmen"))
             {
@@ -529,7 +528,7 @@ namespace WRA
         /// Must run once IsPremium is known, since XP scaling uses it. Fields assigned only when
         /// present keep their values from earlier parsing.
         /// </summary>
-        public static void Parse_2ndBlockPlayerStats(Player player, JObject jo)
+        public static void Parse_2ndBlockPlayerStats(this Player player, JObject jo)
         {
             player.Credits.Parse_JObject(jo);
             player.Gold.Parse_JObject(jo);
@@ -631,7 +630,7 @@ namespace WRA
             player.Tank.PlayerAction.Spotted = jo.GetBool("spotted") ;
         }
 
-        public static List<Player> GetPlayerList(JEnumerable<JToken> source, int[] version)
+        public static List<Player> GetPlayerList(this JEnumerable<JToken> source, int[] version)
         {
             List<Player> result = new List<Player>();
             foreach (var temp in source)
@@ -662,7 +661,7 @@ namespace WRA
             return result;
         }
 
-        public static void UpdatePlayerList(JEnumerable<JToken> source, List<Player> playerlist, Lang lang, int[] version)
+        public static void UpdatePlayerList(this JEnumerable<JToken> source, List<Player> playerlist, Lang lang, int[] version)
         {
             foreach (var temp in source)
             {
@@ -699,7 +698,7 @@ namespace WRA
             }
         }
 
-        public static void UpdatePlayerListFromBattleResultPart(JEnumerable<JProperty> source, List<Player> playerlist, Lang lang,int[] version)
+        public static void UpdatePlayerListFromBattleResultPart(this JEnumerable<JProperty> source, List<Player> playerlist, Lang lang,int[] version)
         {
             foreach (var plyr in source)
             {
@@ -736,7 +735,7 @@ namespace WRA
             }
         }
 
-        public static void UpdateTankIDs(JEnumerable<JToken> source, List<Player> playerlist, Data data)
+        public static void UpdateTankIDs(this JEnumerable<JToken> source, List<Player> playerlist, Data data)
         {
             foreach (var temp in source)
             {
@@ -1239,7 +1238,7 @@ namespace WRA
             filtersettings.FilterRampageTanks02 = false;
             filtersettings.FilterRampageTanks03 = false;
             filtersettings.Date_Start = new DateTime(2010, 1, 1);
-            filtersettings.Date_End = new DateTime(2020, 1, 1);
+            filtersettings.Date_End = new DateTime(9999, 1, 1);
 
             foreach (FilterValue filtervalue in filtersettings.SingleStatEntries)
             {

@@ -141,7 +141,7 @@ namespace WRA
         /// A null replay marks a failed parse. The error is logged with where it came from and the
         /// file, and the raw JSON is logged too when it is not blank.
         /// </summary>
-        public ReadReplay(Replay replay, string file, Exception excp, string ExceptionSpawn, string json)
+        public ReadReplay(Replay replay, string file, Exception excp, string ExceptionSpawn, string json = "")
         {
             this.Replay = replay;
             this.file = file;

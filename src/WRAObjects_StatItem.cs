@@ -238,4 +238,32 @@ namespace WRA
             this.Plunkett_Team = new List<DeathDistributionPlayerItem>();
         }
     }
+
+    /// <summary>
+    /// A labelled counter; CalcPercentages sets Percentage to its share of its group.
+    /// </summary>
+    public class StatCountItem
+    {
+        public string Name { get; set; }
+        public double Count { get; set; }
+        public double Percentage { get; set; }
+
+        public StatCountItem(string name)
+        {
+            Name = name;
+        }
+    }
+}
+
+namespace WRA.Extensions
+{
+    /// <summary>
+    /// The stats grids in the order StatsWindow builds them; Map and Nation equal their loop index.
+    /// </summary>
+    public enum eDataGridTyp
+    {
+        Map,
+        Nation,
+        Tank
+    }
 }

@@ -378,7 +378,7 @@ namespace WRA
             fs.SingleStatEntries.Add(new FilterValue("Player.DistanceMoved", false, "=", 0, "=", 0, "m"));
             fs.SingleStatEntries.Add(new FilterValue("FileSize", false, "=", 0, "=", 0, WRAStatic.Suffix_Filter_Kb));
 
-            fs.Date_End = new DateTime(2020, 1, 1);
+            fs.Date_End = new DateTime(9999, 1, 1);
             fs.Date_Start = new DateTime(2000, 1, 1);
 
             return fs;
