@@ -411,7 +411,7 @@ namespace WRA
 
 
         /// <summary>
-        /// Each team grid passes itself, so the menu acts on the grid it was opened from.
+        /// Each team grid and each death-list grid passes itself, so the menu acts on the grid it was opened from.
         /// </summary>
         private void DG_Team01_ContextMenuOpening(object sender, ContextMenuEventArgs e)
         {
@@ -421,6 +421,11 @@ namespace WRA
         private void DG_Team02_ContextMenuOpening(object sender, ContextMenuEventArgs e)
         {
             Handle_ContextMenuOpening(sender, e, DG_Team02);
+        }
+
+        private void DG_DeathList_ContextMenuOpening(object sender, ContextMenuEventArgs e)
+        {
+            Handle_ContextMenuOpening(sender, e, (DataGrid)sender);
         }
 
         private void Handle_ContextMenuOpening(object sender, ContextMenuEventArgs e, DataGrid sourcegrid)

@@ -307,7 +307,7 @@ namespace WRA
             }
             else
             {
-                MessageBox.Show(string.Format(Strings.MSG_ReplaysExistsIn, Path.GetFileName(replay.filename), Strings.Header_Favorites), Strings.MSG_CannotRemoveReplaysFromFavorites, MessageBoxButton.OK, MessageBoxImage.Warning);
+                MessageBox.Show(string.Format(Strings.MSG_ReplaysExistsIn, Path.GetFileName(replay.filename), Strings.Header_Replays), Strings.MSG_CannotRemoveReplaysFromFavorites, MessageBoxButton.OK, MessageBoxImage.Warning);
             }
         }
 
@@ -391,6 +391,8 @@ namespace WRA
             {
                 RenameWindow rw = new RenameWindow(replays, settings);
                 rw.ShowDialog();
+                DG_Replays.Items.Refresh();
+                DG_Favorites.Items.Refresh();
             }
             else MessageBox.Show(Strings.MSG_NoReplaySelected, "", MessageBoxButton.OK, MessageBoxImage.Asterisk);
         }

@@ -93,7 +93,7 @@ namespace WRA
 
         private bool IsFormattingStringValid()
         {
-            return !String.IsNullOrWhiteSpace(TB_Preview.Text) && TB_Preview.Text.IndexOfAny(Path.GetInvalidFileNameChars()) < 0;
+            return !String.IsNullOrWhiteSpace(settings.Renaming.Format) && TB_Preview.Text.IndexOfAny(Path.GetInvalidFileNameChars()) < 0;
         }
 
         private string GetStringFromBool(bool b, RenameSettings renamesettings)
