@@ -229,6 +229,13 @@ namespace WRA
             SetProgressBarsType(TaskbarItemProgressState.None, false, true);
             // Reading e.Result on a cancelled run throws, so the method returns before it.
             if (e.Cancelled) return;
+            // A failed run holds no result either; its error is logged and shown instead.
+            if (e.Error != null)
+            {
+                WRALog.WriteError("Failed to calculate the statistics", e.Error);
+                MessageBox.Show(e.Error.Message, Properties.Strings.Text_Error, MessageBoxButton.OK, MessageBoxImage.Error);
+                return;
+            }
             object[] result = (object[])e.Result;
             // The indexes match the array built at the end of DoWork: [0] replays, [1] source, [2]
             // stats.
@@ -513,9 +520,9 @@ namespace WRA
         }
 
         /// <summary>
-        /// This reads the text between the first '.' and the next space as up to four numbers.
-        /// "v.0.9.15.1 #1" gives [0, 9, 15, 1]. Missing parts stay 0, and parts beyond four are
-        /// ignored. A part that is not a number makes Convert.ToInt32 throw.
+        /// This reads the text between the first '.' and the next space, or the end, as up to four
+        /// numbers. "v.0.9.15.1 #1" gives [0, 9, 15, 1]. Missing parts stay 0, and parts beyond
+        /// four are ignored. A part that is not a number makes Convert.ToInt32 throw.
         /// </summary>
         private int[] GetIntGameVersion(string sVersion)
         {
@@ -524,6 +531,7 @@ namespace WRA
             {
                 int index = sVersion.IndexOf('.');
                 int index2 = sVersion.IndexOf(' ', index);
+                if (index2 < 0) index2 = sVersion.Length;
 
                 string[] tempSplit = sVersion.Substring(index + 1, index2 - index - 1).Trim().Split('.');
                 for (int i = 0; i < 4; i++)
@@ -702,7 +710,7 @@ namespace WRA
         {
             // If any saved index falls outside the grid, all entries are renumbered in list order
             // instead of using their saved positions.
-            if (settings.Columns.Any((x) => (x.DisplayIndex < 0 || x.DisplayIndex > dg.Columns.Count))) //happens after column addition of older settings file
+            if (settings.Columns.Any((x) => (x.DisplayIndex < 0 || x.DisplayIndex >= dg.Columns.Count))) //happens after column addition of older settings file
             {
                 for (int i = 0; i < settings.Columns.Count; i++)
                 {

@@ -225,39 +225,45 @@ namespace WRA
 			#region parse block_03
 			if (replay.BattleResultAvailable)
 			{
-				execlist.Start("block_03_common");
-				JObject temp_json = JObject.Parse(Common["datablock_battle_result"].ToString());
-				replay.Parse_CommonPart(JObject.Parse(temp_json.GetString("common")));
-				replay.Battle.UniqueID = temp_json.GetString("arenaUniqueID");
-
-				// The result is "0" for a draw (winner team 0), "1" when the recording player's
-				// team won, and "-1" otherwise.
-				if (replay.Battle.WinnerTeam == 0)
-					replay.Result.ID = "0";
-				else if (replay.Battle.WinnerTeam == players.First(x => x.Name == replay.Player.Name).Team)
-					replay.Result.ID = "1";
-				else
-					replay.Result.ID = "-1";
-
-				for (int i = 0; i < players.Count; i++)
+				JObject temp_json;
+				try
 				{
-					players[i].IsWinner = players[i].Team == replay.Battle.WinnerTeam;
-				}
+					execlist.Start("block_03_common");
+					temp_json = JObject.Parse(Common["datablock_battle_result"].ToString());
+					replay.Parse_CommonPart(JObject.Parse(temp_json.GetString("common")));
+					replay.Battle.UniqueID = temp_json.GetString("arenaUniqueID");
 
-				#region bots
-				if (temp_json["common"]["bots"] != null && temp_json["common"]["bots"].HasValues)
-				{
-					JObject bots = JObject.Parse(temp_json["common"]["bots"].ToString());
-					foreach (JProperty jtok in bots.Children<JProperty>())
+					// The result is "0" for a draw (winner team 0), "1" when the recording player's
+					// team won, and "-1" otherwise.
+					if (replay.Battle.WinnerTeam == 0)
+						replay.Result.ID = "0";
+					else if (replay.Battle.WinnerTeam == players.First(x => x.Name == replay.Player.Name).Team)
+						replay.Result.ID = "1";
+					else
+						replay.Result.ID = "-1";
+
+					for (int i = 0; i < players.Count; i++)
 					{
-						// The bot name sits at index 1 of each bot entry. First throws if that
-						// name is not in the player list.
-						string botname = jtok.Value[1].ToString();
-						players.First(x => x.Name == botname).IsBot = true;
+						players[i].IsWinner = players[i].Team == replay.Battle.WinnerTeam;
 					}
+
+					#region bots
+					if (temp_json["common"]["bots"] != null && temp_json["common"]["bots"].HasValues)
+					{
+						JObject bots = JObject.Parse(temp_json["common"]["bots"].ToString());
+						foreach (JProperty jtok in bots.Children<JProperty>())
+						{
+							// The bot name sits at index 1 of each bot entry. First throws if that
+							// name is not in the player list.
+							string botname = jtok.Value[1].ToString();
+							players.First(x => x.Name == botname).IsBot = true;
+						}
+					}
+					#endregion
+					execlist.Stop("block_03_common");
 				}
-				#endregion
-				execlist.Stop("block_03_common");
+				catch (Exception e)
+				{ return new ReadReplay(null, file, e, "db_battleresult common"); }
 
 				#region vehicleinfo
 				try
@@ -324,7 +330,7 @@ namespace WRA
 								rTank.DamageIn.Parse_JObject(vehicleInfo);
 								rTank.DamageOut.Parse_JObject(vehicleInfo);
 								rTank.Gold.Parse_JObject(vehicleInfo);
-								rTank.XP.Parse_JObject(vehicleInfo, replay.Player.IsPremium);
+								rTank.XP.Parse_JObject(vehicleInfo, player.IsPremium);
 
 								int compTypeDescr = Convert.ToInt32(vehicleInfo["typeCompDescr"]);
 								rTank.Tank.ID = data.GetTankIDFromTypeCompDescr(compTypeDescr);

@@ -476,7 +476,7 @@ namespace WRA
    }
 
    [Serializable()]
-   public class ChatExportSettings
+   public class ChatExportSettings : INotifyPropertyChanged
    {
        // Multiple (single user) or single (all users) chat file
        private bool _MultipleFiles;

@@ -23,7 +23,7 @@ namespace WRA
         public TankInfo(string id, double tier, Lang lang)
         {
             this.ClassID = id;
-            this.ClassName = WRAExtensions.GetNationName(lang, id);
+            this.ClassName = WRAExtensions.GetTankClassName(lang, id);
             this.Tier = tier;
         }
 

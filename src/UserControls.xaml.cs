@@ -182,9 +182,8 @@ namespace WRA
             
             if (!filtersettings.Tiers.Any(x => x.ID == r.Player.Tank.Info.Tier.ToString() && x.PassesFilter)) return false;
             if (!filtersettings.PersonalMissions.Any(x => r.Player.PersonalMission.ID == x.ID && x.PassesFilter)) return false;
-            // Matches on achievement ID only. Any passing item with that ID is enough, whatever
-            // its rank.
-            if (filtersettings.FilterAchievements && !filtersettings.Achievements.Any(x => r.Player.Achievements.Any(y => y.ID == x.ID) && x.PassesFilter)) return false;
+            // Items are keyed by achievement ID and rank, so a passing item must match both.
+            if (filtersettings.FilterAchievements && !filtersettings.Achievements.Any(x => r.Player.Achievements.Any(y => y.ID == x.ID && y.NumericalValue == x.Rank) && x.PassesFilter)) return false;
 
             // An empty search list sets no restriction. Otherwise the replay must contain at least
             // one listed player or clan.

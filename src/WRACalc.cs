@@ -122,7 +122,7 @@ namespace WRA
             {
                 // The parser is started and not awaited; the caller always gets an empty string on
                 // this path.
-                Process.Start(start);
+                Process.Start(start).Close();
                 return "";
             }
         }

@@ -260,7 +260,7 @@ namespace WRA
 
         public static void Parse_JObject(this Credits credits, JObject jo)
         {
-            if (jo.ExistsAndHasValue("autoRepairCost")) credits.AutoRepair = jo.GetDouble("autoRepairCost");
+            if (jo.ExistsValue("autoRepairCost")) credits.AutoRepair = (-1) * Math.Abs(jo.GetDouble("autoRepairCost"));
             // autoEquipCost and autoLoadCost are arrays with credits at index 0 and gold at index
             // 1; the gold parser reads index 1. Costs, penalties and outgoing contributions are
             // stored as negatives, so summing them into Profit subtracts them.
@@ -376,7 +376,7 @@ namespace WRA
             xptype.Event = jo.GetDouble(xptype.Event, "eventFreeXP");
             xptype.Achievement = jo.GetDouble(xptype.Achievement, "achievementFreeXP");
             xptype.PersonalReserve = jo.GetDouble(xptype.PersonalReserve, "boostFreeXP", "boosterFreeXP");
-            xptype.PersonalReserveModifier = jo.GetDouble(xptype.PersonalReserveModifier, "boosterFreeXPFactor100") / 100;
+            xptype.PersonalReserveModifier = jo.GetDouble(xptype.PersonalReserveModifier * 100, "boosterFreeXPFactor100") / 100;
 
             if (jo.ExistsValue("originalFreeXP"))
             {
@@ -398,7 +398,7 @@ namespace WRA
             xptype.StrongholdBonusModifier = jo.GetDouble(0, "orderTMenXPFactor100") / 100;
 
             xptype.PersonalReserve = jo.GetDouble(xptype.PersonalReserve, "boostTMenXP", "boosterTMenXP");
-            xptype.PersonalReserveModifier = jo.GetDouble(xptype.PersonalReserveModifier, "boosterTMenXPFactor100") / 100;
+            xptype.PersonalReserveModifier = jo.GetDouble(xptype.PersonalReserveModifier * 100, "boosterTMenXPFactor100") / 100;
 
             // Crew XP has no separate original value, so the base equals the total.
             xptype.Base = xptype.Total;
@@ -475,9 +475,9 @@ namespace WRA
         public static void Parse_JObject(this PersonalReserves pers, JObject jo)
         {
             pers.CreditsBonusPercentage = jo.GetDouble(0, "boosterCreditsFactor100") / 100;
-            pers.XPBonusPercentage = jo.GetDouble(0, "boosterFreeXPFactor100") / 100;
-            pers.FreeXPBonusPercentage = jo.GetDouble(0, "boosterTMenXPFactor100") / 100;
-            pers.CrewXPBonusPercentage = jo.GetDouble(0, "boosterXPFactor100") / 100;
+            pers.XPBonusPercentage = jo.GetDouble(0, "boosterXPFactor100") / 100;
+            pers.FreeXPBonusPercentage = jo.GetDouble(0, "boosterFreeXPFactor100") / 100;
+            pers.CrewXPBonusPercentage = jo.GetDouble(0, "boosterTMenXPFactor100") / 100;
             
         }
 
@@ -933,8 +933,8 @@ namespace WRA
             // Ratings use the win percentage, so the percentages above must be computed first.
             foreach (Replay replay in st.GetStatReplays())
             {
-                replay.Ratings.WN6 = WRARating.CalcWN6(replay.Player,st.Wins.Percentage, st.CompleteBattles.Count);
-                replay.Ratings.WN7 = WRARating.CalcWN7(replay.Player, st.Wins.Percentage, st.CompleteBattles.Count);
+                replay.Ratings.WN6 = WRARating.CalcWN6(replay.Player,st.Wins.Percentage * 100, st.CompleteBattles.Count);
+                replay.Ratings.WN7 = WRARating.CalcWN7(replay.Player, st.Wins.Percentage * 100, st.CompleteBattles.Count);
                 replay.Ratings.Efficiency = WRARating.CalcEfficiency(replay.Player);
             }
         }

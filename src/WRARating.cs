@@ -32,7 +32,7 @@ namespace WRA
                                   (damage*530)/(184*Math.Exp(0.24*tier) + 130) +
                                   (spotts*125*Math.Min(tier, 3))/3 +
                                   (Math.Min(decap, 2.2)*100) +
-                                  ((185/(0.17 + Math.Exp((WINRATE - 0.35)*-0.134)) - 500)*0.45) -
+                                  ((185/(0.17 + Math.Exp((WINRATE - 35)*-0.134)) - 500)*0.45) -
                                   (((5 - Math.Min(tier, 5))*125)/(1 + Math.Exp((tier - Math.Pow(GAMESPLAYED/220, 3/tier))*1.5)))
                     );
             return -1;

@@ -171,6 +171,8 @@ namespace WRA
                     output = output.Replace(p.ID, (string)WRACalc.Eval(r, p.Property));
                 else if (p.Type == WRAStatic.PlaceholderType_Double)
                     output = output.Replace(p.ID, ((double)WRACalc.Eval(r, p.Property)).ToString());
+                else if (p.Type == WRAStatic.PlaceholderType_Int)
+                    output = output.Replace(p.ID, ((int)WRACalc.Eval(r, p.Property)).ToString());
                 else if (p.Type == WRAStatic.PlaceholderType_Bool)
                     output = output.Replace(p.ID, GetStringFromBool((bool)WRACalc.Eval(r, p.Property), settings.Renaming));
                 else if (p.Type == "datetime")

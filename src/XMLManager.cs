@@ -91,12 +91,12 @@ namespace WRA
             // Language files live in data\lang\ under the base directory. Unlike the settings
             // loaders, a missing or malformed file throws to the caller.
             string Path = string.Format("{0}data\\lang\\{1}.xml", AppDomain.CurrentDomain.BaseDirectory, filename);
-            FileStream fs = new FileStream(Path, FileMode.Open, FileAccess.Read, FileShare.Read);
-            Lang result = (Lang)xml.Deserialize(fs);
+            Lang result;
+            using (FileStream fs = new FileStream(Path, FileMode.Open, FileAccess.Read, FileShare.Read))
+                result = (Lang)xml.Deserialize(fs);
             // Name comes from the file name, not the XML, and overwrites any stored value. For
             // example, "en" gives Name "en".
             result.Name = filename;
-            fs.Close();
             return result;
         }
         public static Settings Load_Settings()
@@ -104,9 +104,9 @@ namespace WRA
             try
             {
                 XmlSerializer xml = new XmlSerializer(typeof(Settings));
-                FileStream fs = new FileStream(GetXMLPath(file_settings), FileMode.Open, FileAccess.Read, FileShare.Read);
-                Settings result = (Settings)xml.Deserialize(fs);
-                fs.Close();
+                Settings result;
+                using (FileStream fs = new FileStream(GetXMLPath(file_settings), FileMode.Open, FileAccess.Read, FileShare.Read))
+                    result = (Settings)xml.Deserialize(fs);
 
                 // The backup is refreshed only after the main file has deserialized, so it always
                 // holds the last copy that parsed. The true argument lets it overwrite the
@@ -131,9 +131,9 @@ namespace WRA
             try
             {
                 XmlSerializer xml = new XmlSerializer(typeof(Settings));
-                FileStream fs = new FileStream(GetXMLPath(file_settings_backup), FileMode.Open, FileAccess.Read, FileShare.Read);
-                Settings result = (Settings)xml.Deserialize(fs);
-                fs.Close();
+                Settings result;
+                using (FileStream fs = new FileStream(GetXMLPath(file_settings_backup), FileMode.Open, FileAccess.Read, FileShare.Read))
+                    result = (Settings)xml.Deserialize(fs);
                 return result;
             }
             catch (Exception ex)
@@ -215,9 +215,8 @@ namespace WRA
             try
             {
                 XmlSerializer xml = new XmlSerializer(typeof(Replay));
-                TextWriter tw = new StreamWriter(path);
-                xml.Serialize(tw, replay);
-                tw.Close();
+                using (TextWriter tw = new StreamWriter(path))
+                    xml.Serialize(tw, replay);
                 return true;
             }
             catch (Exception ex)
@@ -235,9 +234,9 @@ namespace WRA
             try
             {
                 XmlSerializer xml = new XmlSerializer(typeof(ReplayExportData));
-                FileStream fs = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.Read);
-                ReplayExportData result = (ReplayExportData)xml.Deserialize(fs);
-                fs.Close();
+                ReplayExportData result;
+                using (FileStream fs = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.Read))
+                    result = (ReplayExportData)xml.Deserialize(fs);
                 return result;
             }
             catch (Exception ex)
@@ -432,7 +431,7 @@ namespace WRA
             l.Lang_Maps.Add(new Lang_Item("14_siegfried_line ", " Siegfried Line"));
             l.Lang_Maps.Add(new Lang_Item("15_komarin ", " Komarin"));
             l.Lang_Maps.Add(new Lang_Item("17_munchen ", " Wide Park"));
-            l.Lang_Maps.Add(new Lang_Item("18_cliff ", " Ensk"));
+            l.Lang_Maps.Add(new Lang_Item("18_cliff ", " Cliff"));
             l.Lang_Maps.Add(new Lang_Item("19_monastery ", " Abbey"));
             l.Lang_Maps.Add(new Lang_Item("22_slough ", " Swamp"));
             l.Lang_Maps.Add(new Lang_Item("23_westfeld ", " Westfield"));

@@ -78,24 +78,31 @@ namespace WRA.Tests
             Assert.Equal(3, bob.Tank.Info.Tier);
             // T-34 expectations: damage 615/615, frags 1/1.07, spots 2/1.28, no defence, a win.
             Assert.Equal(1593, replay.Ratings.WN8);
+            // WN6 and WN7 take the win rate in percent: a win counts 100, not 1.
+            Assert.Equal(new[] { 1335.0, 1395.0 }, new[] { replay.Ratings.WN6, replay.Ratings.WN7 });
+            Assert.Equal("Tank Destroyer", new TankInfo("td", 3, lang).ClassName);
         }
 
         [Fact]
         public void EarnedGoldAndXPEventBonusesAreKept()
         {
             JObject jo = JObject.Parse(@"{ ""gold"": 25, ""eventGold"": 5, ""autoLoadCost"": [0, 10], ""xp"": 700,
-                ""eventXPFactor100List"": [[""weekend"", 200]], ""eventFreeXPFactor100List"": [[""freeXPDays"", 300]] }");
+                ""eventXPFactor100List"": [[""weekend"", 200]], ""eventFreeXPFactor100List"": [[""freeXPDays"", 300]],
+                ""boosterXPFactor100"": 50, ""boosterFreeXPFactor100"": 200, ""boosterTMenXPFactor100"": 300 }");
             Player player = new Player();
 
             player.Gold.Parse_JObject(jo);
             player.XP.Parse_JObject(jo, false);
             player.CalculateFinalGold();
+            PersonalReserves reserves = new PersonalReserves();
+            reserves.Parse_JObject(jo);
 
             Assert.Equal(25, player.Gold.Base);
             Assert.Equal(20, player.Gold.Profit);
             Assert.Equal("weekend", player.XP.EventBonusDictionary.Single().Key);
             Assert.Equal(2, player.XP.EventBonusDictionary.Single().Value);
             Assert.Equal("freeXPDays", player.XP.Free.EventBonusDictionary.Single().Key);
+            Assert.Equal(new[] { 0.5, 2, 3 }, new[] { reserves.XPBonusPercentage, reserves.FreeXPBonusPercentage, reserves.CrewXPBonusPercentage });
         }
 
         [Fact]
