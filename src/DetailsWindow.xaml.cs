@@ -559,9 +559,12 @@ namespace WRA
             DataGrid dg = (DataGrid)sender;
             // All team and death-list grids share this handler. SelectedPlayer_PlayerTeam
             // therefore holds the last selection from whichever grid raised it, which can be a
-            // player from either team.
-            SelectedPlayer_PlayerTeam = (Player)dg.SelectedItem;
-            UpdatePlayerDetails(SelectedPlayer_PlayerTeam);
+            // player from either team. An emptied selection keeps the current panel.
+            if (dg.SelectedItem != null)
+            {
+                SelectedPlayer_PlayerTeam = (Player)dg.SelectedItem;
+                UpdatePlayerDetails(SelectedPlayer_PlayerTeam);
+            }
         }
 
         /// <summary>
@@ -574,7 +577,10 @@ namespace WRA
             // generic focus - changes second teams with a click!
             DataGrid dg = (DataGrid)sender;
             if (dg.SelectedItem != null)
-                UpdatePlayerDetails((Player)dg.SelectedItem);
+            {
+                SelectedPlayer_PlayerTeam = (Player)dg.SelectedItem;
+                UpdatePlayerDetails(SelectedPlayer_PlayerTeam);
+            }
         }
 
         /// <summary>
@@ -590,8 +596,8 @@ namespace WRA
             {
                 if (rampageTank.ID == WRAStatic.RampageTankTotalID)
                 {
-                    // The "total" entry shows the whole-battle figures of the last player selected
-                    // in a grid. It does not use a tank entry, because the "total" entry carries
+                    // The "total" entry shows the whole-battle figures of the player last shown
+                    // from a grid. It does not use a tank entry, because the "total" entry carries
                     // no per-player data.
                     UpdatePlayerDetailsNonRampage(SelectedPlayer_PlayerTeam);
                 }

@@ -103,7 +103,7 @@ namespace WRA
             DG_Columns_Excel_Stats.Items.GroupDescriptions.Add(new PropertyGroupDescription("Type"));
             SetVisibilities(1);
 
-            // Index 2 is the statistics tab, the only tab visible in this mode apart from chat.
+            // Index 2 is the statistics tab, the only tab visible in this mode.
             TabControl.SelectedIndex = 2;
             BT_Export_Stats_Excel.Focus();
 
@@ -142,14 +142,15 @@ namespace WRA
         }
 
         /// <summary>
-        /// Mode 0 shows the replay and sheet tabs, and mode 1 shows only the statistics tab. The
-        /// chat tab (index 3) is never changed here.
+        /// Mode 0 shows the replay, sheet and chat tabs, and mode 1 shows only the statistics tab,
+        /// since a statistics export has no replays whose chat could be exported.
         /// </summary>
         private void SetVisibilities(double mode)
         {
             ((TabItem)TabControl.Items[0]).Visibility = mode == 0 ? Visibility.Visible : Visibility.Collapsed;
             ((TabItem)TabControl.Items[1]).Visibility = mode == 0 ? Visibility.Visible : Visibility.Collapsed;
             ((TabItem)TabControl.Items[2]).Visibility = mode == 1 ? Visibility.Visible : Visibility.Collapsed;
+            ((TabItem)TabControl.Items[3]).Visibility = mode == 0 ? Visibility.Visible : Visibility.Collapsed;
         }
 
         private void BT_SelectFolder_ExportReplayXml_Click(object sender, RoutedEventArgs e)
@@ -216,7 +217,7 @@ namespace WRA
             SetProgressBarsType(TaskbarItemProgressState.None, false, true);
             Border_Loading.Visibility = System.Windows.Visibility.Collapsed;
 
-            bool success = !e.Cancelled;
+            bool success = !e.Cancelled && e.Error == null;
 
             // The sheet flag takes precedence. The complete-replay handler runs only when the
             // sheet flag is false.
@@ -326,7 +327,7 @@ namespace WRA
                             {
                                 if (cd.Export) data_excel += cd.Name + ";";
                             }
-                            data_excel.TrimEnd(';');
+                            data_excel = data_excel.TrimEnd(';');
                             foreach (Player player in replay.Team01)
                             {
                                 data_excel += "\n";
@@ -345,7 +346,7 @@ namespace WRA
                                     }
                                 }
                             }
-                            data_excel.TrimEnd(';');
+                            data_excel = data_excel.TrimEnd(';');
 
                             data_excel += "\n";
                             data_excel += replay.Player.Team == 2 ? Properties.Strings.Header_PlayerTeam : Properties.Strings.Header_EnemyTeam;
@@ -354,7 +355,7 @@ namespace WRA
                             {
                                 if (cd.Export) data_excel += cd.Name + ";";
                             }
-                            data_excel.TrimEnd(';');
+                            data_excel = data_excel.TrimEnd(';');
                             foreach (Player player in replay.Team02)
                             {
                                 data_excel += "\n";
@@ -369,7 +370,7 @@ namespace WRA
                                     }
                                 }
                             }
-                            data_excel.TrimEnd(';');
+                            data_excel = data_excel.TrimEnd(';');
                         }
 
                         // Cancellation is checked once per replay, after all of its rows are
@@ -485,7 +486,7 @@ namespace WRA
             SetProgressBarsType(TaskbarItemProgressState.None, false, true);
             Border_Loading.Visibility = System.Windows.Visibility.Collapsed;
 
-            bool success = !e.Cancelled;
+            bool success = !e.Cancelled && e.Error == null;
 
             if (workerarguments[0] == true)
                 HandleWorkerResult_Stats_Excel(success);
@@ -711,7 +712,7 @@ namespace WRA
                         MessageBox.Show(string.Format(Properties.Strings.MSG_Export_Success_CompleteReplay, replaysexported.ToString("N0"), (replays.Count - replaysexported).ToString("N0")), "", MessageBoxButton.OK, MessageBoxImage.Information);
                     }
                 }
-                if (settings.Export.CloseWindowAfterSuccess == true) Close();
+                if (settings.Export.CloseWindowAfterSuccess == true && replaysexported > 0) Close();
             }
             else
             {
@@ -916,7 +917,9 @@ namespace WRA
             SetProgressBarsType(TaskbarItemProgressState.None, false, true);
             Border_Loading.Visibility = System.Windows.Visibility.Collapsed;
 
-            if ((!e.Cancelled) && (settings.Export.CloseWindowAfterSuccess == true))
+            // The export shows a save dialog and message boxes, so it runs here on the UI thread
+            // once the chats are loaded. The window closes only when a chat was written.
+            if ((!e.Cancelled) && e.Error == null && ExportChat_Post() && (settings.Export.CloseWindowAfterSuccess == true))
                 Close();
         }
 
@@ -958,12 +961,9 @@ namespace WRA
                     WRALog.WriteError(string.Format("Could not load chat of replay {0}", replays[i].filename), ex);
                 }
             }
-            // Files and dialogs are handled inside DoWork. The overlay is hidden only after this
-            // returns and the completion handler runs.
-            ExportChat_Post();
         }
 
-        public void ExportChat_Post()
+        public bool ExportChat_Post()
         {
             int successcount = 0;
 
@@ -973,11 +973,11 @@ namespace WRA
                 {
                     try
                     {
-                        successcount += 1;
                         // File name is the folder, the replay name without extension, and the
                         // chosen extension. The template receives {0} = replay name and {1} = chat
                         // text.
                         File.WriteAllText(string.Format("{0}\\{1}{2}", settings.Export.Chat.Folder_Replays, Path.GetFileNameWithoutExtension(replay.filename), settings.Export.Chat.Filetype_Replays), string.Format(settings.Export.Chat.Filetype_Replays == ".html" ? WRAStatic.HtmlTemplate_Chat_Export : WRAStatic.TextTemplate_Chat_Export, Path.GetFileNameWithoutExtension(replay.filename), replay.GetChat(settings.Export.Chat.RemoveHTMLTags)));
+                        successcount += 1;
                     }
                     catch (Exception ex)
                     {
@@ -1014,6 +1014,7 @@ namespace WRA
                     MessageBox.Show(string.Format(Properties.Strings.MSG_Export_Success_Chat, successcount.ToString("N0"), (replays.Count - successcount).ToString("N0")), "", MessageBoxButton.OK, MessageBoxImage.Information);
                 }
             }
+            return successcount > 0;
         }
 
         #endregion

@@ -213,6 +213,8 @@ namespace WRA
                 c_generic_dgtc.CellTemplate = c_generic_dt;
 
                 c_generic_dgtc.Header = l_genericheaders[i];
+                // A template column sorts only by an explicit path, here the cell's binding path.
+                c_generic_dgtc.SortMemberPath = l_properties[i];
 
                 dg.Columns.Add(c_generic_dgtc);
             }

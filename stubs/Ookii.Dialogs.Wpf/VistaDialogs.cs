@@ -1,8 +1,5 @@
 // Stand-in for the Ookii.Dialogs.Wpf package, which no registry here serves: only the dialogs and
 // members the program calls, handed on to the framework dialogs.
-using System;
-using System.Windows;
-using System.Windows.Threading;
 
 namespace Ookii.Dialogs.Wpf
 {
@@ -12,19 +9,16 @@ namespace Ookii.Dialogs.Wpf
 
         public bool? ShowDialog()
         {
-            return DispatcherHandOff.Run(() =>
+            using (System.Windows.Forms.FolderBrowserDialog dlg = new System.Windows.Forms.FolderBrowserDialog())
             {
-                using (System.Windows.Forms.FolderBrowserDialog dlg = new System.Windows.Forms.FolderBrowserDialog())
+                dlg.SelectedPath = SelectedPath;
+                if (dlg.ShowDialog() != System.Windows.Forms.DialogResult.OK)
                 {
-                    dlg.SelectedPath = SelectedPath;
-                    if (dlg.ShowDialog() != System.Windows.Forms.DialogResult.OK)
-                    {
-                        return false;
-                    }
-                    SelectedPath = dlg.SelectedPath;
-                    return true;
+                    return false;
                 }
-            });
+                SelectedPath = dlg.SelectedPath;
+                return true;
+            }
         }
     }
 
@@ -36,19 +30,16 @@ namespace Ookii.Dialogs.Wpf
 
         public bool? ShowDialog()
         {
-            return DispatcherHandOff.Run(() =>
+            Microsoft.Win32.FileDialog dlg = CreateDialog();
+            dlg.FileName = FileName;
+            dlg.DefaultExt = DefaultExt;
+            dlg.Filter = Filter;
+            bool? result = dlg.ShowDialog();
+            if (result == true)
             {
-                Microsoft.Win32.FileDialog dlg = CreateDialog();
-                dlg.FileName = FileName;
-                dlg.DefaultExt = DefaultExt;
-                dlg.Filter = Filter;
-                bool? result = dlg.ShowDialog();
-                if (result == true)
-                {
-                    FileName = dlg.FileName;
-                }
-                return result;
-            });
+                FileName = dlg.FileName;
+            }
+            return result;
         }
 
         protected abstract Microsoft.Win32.FileDialog CreateDialog();
@@ -71,17 +62,6 @@ namespace Ookii.Dialogs.Wpf
         protected override Microsoft.Win32.FileDialog CreateDialog()
         {
             return new Microsoft.Win32.OpenFileDialog { AddExtension = AddExtension, CheckPathExists = CheckPathExists, ValidateNames = ValidateNames };
-        }
-    }
-
-    // The framework dialogs must be built and shown on the application's dispatcher thread; the
-    // chat export calls ShowDialog from a BackgroundWorker.
-    static class DispatcherHandOff
-    {
-        public static bool? Run(Func<bool?> show)
-        {
-            Dispatcher dispatcher = Application.Current.Dispatcher;
-            return dispatcher.CheckAccess() ? show() : dispatcher.Invoke(show);
         }
     }
 }
