@@ -933,8 +933,8 @@ namespace WRA
             // Ratings use the win percentage, so the percentages above must be computed first.
             foreach (Replay replay in st.GetStatReplays())
             {
-                replay.Ratings.WN6 = WRARating.CalcWN6(replay.Player,st.Wins.Percentage * 100, st.CompleteBattles.Count);
-                replay.Ratings.WN7 = WRARating.CalcWN7(replay.Player, st.Wins.Percentage * 100, st.CompleteBattles.Count);
+                replay.Ratings.WN6 = WRARating.CalcWN6(replay.Player,st.Wins.Percentage, st.CompleteBattles.Count);
+                replay.Ratings.WN7 = WRARating.CalcWN7(replay.Player, st.Wins.Percentage, st.CompleteBattles.Count);
                 replay.Ratings.Efficiency = WRARating.CalcEfficiency(replay.Player);
             }
         }

@@ -116,15 +116,14 @@ namespace WRA
         public double Efficiency { get; set; }
 
         /// <summary>
-        /// Dereferences replay.Player, so a null replay throws. winrate is a share from 0 to 1,
-        /// which WN6 and WN7 take in percent. WN8 takes data in place of the battle count that the
-        /// other ratings use.
+        /// Dereferences replay.Player, so a null replay throws. WN8 takes data in place of the
+        /// battle count that the other ratings use.
         /// </summary>
         public Ratings(Replay replay, double winrate, double battles, Data data)
         {
             this.Efficiency = WRARating.CalcEfficiency(replay.Player);
-            this.WN6 = WRARating.CalcWN6(replay.Player, winrate * 100, battles);
-            this.WN7 = WRARating.CalcWN7(replay.Player, winrate * 100, battles);
+            this.WN6 = WRARating.CalcWN6(replay.Player, winrate, battles);
+            this.WN7 = WRARating.CalcWN7(replay.Player, winrate, battles);
             this.WN8 = WRARating.CalcWN8(replay.Player, winrate, data);
         }
 

@@ -14,7 +14,7 @@ namespace WRA
     {
         /// <summary>
         /// Rates a single battle. "battles" holds the number of destroyed tanks, not a battle
-        /// count.
+        /// count. WINRATE is a share from 0 to 1 for all three ratings; WN6 and WN7 use it in percent.
         /// </summary>
         public static double CalcWN7(Player player, double WINRATE, double GAMESPLAYED)
         {
@@ -32,7 +32,7 @@ namespace WRA
                                   (damage*530)/(184*Math.Exp(0.24*tier) + 130) +
                                   (spotts*125*Math.Min(tier, 3))/3 +
                                   (Math.Min(decap, 2.2)*100) +
-                                  ((185/(0.17 + Math.Exp((WINRATE - 35)*-0.134)) - 500)*0.45) -
+                                  ((185/(0.17 + Math.Exp((WINRATE*100 - 35)*-0.134)) - 500)*0.45) -
                                   (((5 - Math.Min(tier, 5))*125)/(1 + Math.Exp((tier - Math.Pow(GAMESPLAYED/220, 3/tier))*1.5)))
                     );
             return -1;
@@ -53,7 +53,7 @@ namespace WRA
                              + (damage * 530) / (184 * Math.Exp(0.24 * tier) + 130)
                              + (spotts * 125)
                              + (Math.Min(decap, 2.2) * 100)
-                             + ((185 / (0.17 + Math.Exp((WINRATE - 35) * -0.134)) - 500) * 0.45)
+                             + ((185 / (0.17 + Math.Exp((WINRATE * 100 - 35) * -0.134)) - 500) * 0.45)
                              + ((6 - Math.Min(tier, 6)) * -60)
                     );
             return -1;
