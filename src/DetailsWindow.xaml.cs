@@ -109,21 +109,21 @@ namespace WRA
             // Engaged Player
             //
 
-            List<Player> player_list1 = new List<Player>();
+            List<Player> engagedPlayers = new List<Player>();
 
             // EngagedTanks holds vehicle IDs that are matched against both teams. An ID found in
             // neither team is skipped, and an ID listed twice adds the player twice.
             foreach (var item in replay.Player.EngagedTanks)
             {
                 if (replay.Team01.Any(x => x.Tank.VehicleID == item))
-                    player_list1.Add(replay.Team01.First(x => x.Tank.VehicleID == item));
+                    engagedPlayers.Add(replay.Team01.First(x => x.Tank.VehicleID == item));
                 if (replay.Team02.Any(x => x.Tank.VehicleID == item))
-                    player_list1.Add(replay.Team02.First(x => x.Tank.VehicleID == item));
+                    engagedPlayers.Add(replay.Team02.First(x => x.Tank.VehicleID == item));
             }
 
             // OrderByDescending is stable, so players of equal tier keep their engagement order.
             // It is evaluated lazily, when the grid enumerates it.
-            DG_EngagedPlayer.ItemsSource = player_list1.OrderByDescending(x => x.Tank.Info.Tier);
+            DG_EngagedPlayer.ItemsSource = engagedPlayers.OrderByDescending(x => x.Tank.Info.Tier);
 
             // ==============================================================================================================================
             //
