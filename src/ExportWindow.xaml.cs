@@ -205,7 +205,7 @@ namespace WRA
             SetProgressBarsType((TaskbarItemProgressState)state[2], (bool)state[3]);
             ProgressBar_Loading.Value = e.ProgressPercentage;
             // Maps 0–100 to the taskbar's 0.0–1.0 range, so 45 becomes 0.45.
-            TaskbarItemInfo.ProgressValue = Convert.ToDouble(Convert.ToDouble(e.ProgressPercentage) / 100);
+            TaskbarItemInfo.ProgressValue = Convert.ToDouble(e.ProgressPercentage) / 100;
             ProgressTB_Loading.Text = (string)state[0];
             ProgressTB_Sub.Text = (string)state[1];
         }
@@ -474,7 +474,7 @@ namespace WRA
             object[] state = (object[])e.UserState;
             SetProgressBarsType((TaskbarItemProgressState)state[2], (bool)state[3]);
             ProgressBar_Loading.Value = e.ProgressPercentage;
-            TaskbarItemInfo.ProgressValue = Convert.ToDouble(Convert.ToDouble(e.ProgressPercentage) / 100);
+            TaskbarItemInfo.ProgressValue = Convert.ToDouble(e.ProgressPercentage) / 100;
             ProgressTB_Loading.Text = (string)state[0];
             ProgressTB_Sub.Text = (string)state[1];
         }
@@ -905,7 +905,7 @@ namespace WRA
             object[] state = (object[])e.UserState;
             SetProgressBarsType((TaskbarItemProgressState)state[2], (bool)state[3]);
             ProgressBar_Loading.Value = e.ProgressPercentage;
-            TaskbarItemInfo.ProgressValue = Convert.ToDouble(Convert.ToDouble(e.ProgressPercentage) / 100);
+            TaskbarItemInfo.ProgressValue = Convert.ToDouble(e.ProgressPercentage) / 100;
             ProgressTB_Loading.Text = (string)state[0];
             ProgressTB_Sub.Text = (string)state[1];
         }
