@@ -744,7 +744,7 @@ namespace WRA
                         data += "\n";
                         foreach (ColumnData cd in settings.Columns)
                         {
-                            if (cd.Export == true) data += WRACalc.Eval(replay, cd.SortMemberPath as string) + ";";
+                            if (cd.Export == true) data += WRACalc.Eval(replay, cd.SortMemberPath) + ";";
                         }
 
                         if (settings.Export.IncludeTeams == true)
