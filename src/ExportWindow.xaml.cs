@@ -295,7 +295,6 @@ namespace WRA
                             }
 
                             bool toggle = true;
-                            int filledcolumnsX = filledcolumns;
                             // Only the first chat line continues the replay's own row. Every later
                             // line starts with "\r" and one ";" per exported column, so it lands
                             // under the chat header. With 3 exported columns, each extra line gets
@@ -305,7 +304,7 @@ namespace WRA
                                 if (toggle == false)
                                 {
                                     data_excel += "\r";
-                                    for (int i = 1; i <= filledcolumnsX; i++)
+                                    for (int i = 1; i <= filledcolumns; i++)
                                     {
                                         data_excel += ";";
                                     }
