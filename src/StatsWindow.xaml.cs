@@ -144,9 +144,9 @@ namespace WRA
 
                 // A cell's DataContext is the row item, so window settings are reached through the
                 // DataContext of the enclosing DataGrid.
-                Binding contourBinding = new Binding("DataContext.settings.DisplayModes.Nation.Mode");
-                contourBinding.RelativeSource = new RelativeSource(System.Windows.Data.RelativeSourceMode.FindAncestor, typeof(DataGrid), 1);
-                fef.SetBinding(C_DisplayModeTextBlock.DisplayModeProperty, contourBinding);
+                Binding displaymodebinding = new Binding("DataContext.settings.DisplayModes.Nation.Mode");
+                displaymodebinding.RelativeSource = new RelativeSource(System.Windows.Data.RelativeSourceMode.FindAncestor, typeof(DataGrid), 1);
+                fef.SetBinding(C_DisplayModeTextBlock.DisplayModeProperty, displaymodebinding);
             }
             else
             {
