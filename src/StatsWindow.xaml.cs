@@ -252,15 +252,15 @@ namespace WRA
                     Binding badgeImageBinding = new Binding(dgtc.SortMemberPath);
                     badgeImageBinding.Converter = new MasteryBadgeIDToIMGConverter();
                     fef.SetBinding(C_DisplayModeTextBlock.SourceProperty, badgeImageBinding);
-                    Binding displaymodebinding = new Binding(dgtc.SortMemberPath);
-                    displaymodebinding.StringFormat = "N2";
-                    fef.SetBinding(C_DisplayModeTextBlock.TextProperty, displaymodebinding);
+                    Binding textBinding = new Binding(dgtc.SortMemberPath);
+                    textBinding.StringFormat = "N2";
+                    fef.SetBinding(C_DisplayModeTextBlock.TextProperty, textBinding);
                     fef.SetValue(C_DisplayModeTextBlock.ImageHeightProperty, 17.0);
                     fef.SetValue(C_DisplayModeTextBlock.ImageWidthProperty, 17.0);
 
-                    Binding displaymodebinding2 = new Binding("DataContext.settings.DisplayModes.MasteryBadge.Mode");
-                    displaymodebinding2.RelativeSource = new RelativeSource(System.Windows.Data.RelativeSourceMode.FindAncestor, typeof(DataGrid), 1);
-                    fef.SetBinding(C_DisplayModeTextBlock.DisplayModeProperty, displaymodebinding2);
+                    Binding displaymodebinding = new Binding("DataContext.settings.DisplayModes.MasteryBadge.Mode");
+                    displaymodebinding.RelativeSource = new RelativeSource(System.Windows.Data.RelativeSourceMode.FindAncestor, typeof(DataGrid), 1);
+                    fef.SetBinding(C_DisplayModeTextBlock.DisplayModeProperty, displaymodebinding);
                 }
                 else if (dgtc.SortMemberPath.EndsWith("Player.Tank.Info.Tier"))
                 {
@@ -268,15 +268,15 @@ namespace WRA
                     Binding sourceBinding = new Binding(dgtc.SortMemberPath);
                     sourceBinding.Converter = new TierToIMGConverter();
                     fef.SetBinding(C_DisplayModeTextBlock.SourceProperty, sourceBinding);
-                    Binding displaymodebinding = new Binding(dgtc.SortMemberPath);
-                    fef.SetBinding(C_DisplayModeTextBlock.TextProperty, displaymodebinding);
+                    Binding textBinding = new Binding(dgtc.SortMemberPath);
+                    fef.SetBinding(C_DisplayModeTextBlock.TextProperty, textBinding);
                     fef.SetValue(C_DisplayModeTextBlock.ImageHeightProperty, 17.0);
                     fef.SetValue(C_DisplayModeTextBlock.ImageWidthProperty, 24.0);
                     fef.SetValue(C_DisplayModeTextBlock.ImageStretchProperty, Stretch.None);
 
-                    Binding displaymodebinding2 = new Binding("DataContext.settings.DisplayModes.Tier.Mode");
-                    displaymodebinding2.RelativeSource = new RelativeSource(System.Windows.Data.RelativeSourceMode.FindAncestor, typeof(DataGrid), 1);
-                    fef.SetBinding(C_DisplayModeTextBlock.DisplayModeProperty, displaymodebinding2);
+                    Binding displaymodebinding = new Binding("DataContext.settings.DisplayModes.Tier.Mode");
+                    displaymodebinding.RelativeSource = new RelativeSource(System.Windows.Data.RelativeSourceMode.FindAncestor, typeof(DataGrid), 1);
+                    fef.SetBinding(C_DisplayModeTextBlock.DisplayModeProperty, displaymodebinding);
                 }
                 else if (dgtc.SortMemberPath.EndsWith("FileSize"))
                 {
