@@ -16,7 +16,7 @@ namespace WRA
     /// <summary>
     /// Interaction logic for DetailsWindow.xaml
     /// </summary>
-    public partial class DetailsWindow : Window, IComponentConnector
+    public partial class DetailsWindow : Window
     {
         // Properties
         // Lang
