@@ -13,13 +13,13 @@ namespace WRA
     public static class WRARating
     {
         /// <summary>
-        /// Rates a single battle. "battles" holds the number of destroyed tanks, not a battle
-        /// count. WINRATE is a share from 0 to 1 for all three ratings; WN6 and WN7 use it in percent.
+        /// Rates a single battle. WINRATE is a share from 0 to 1 for all three ratings; WN6 and WN7
+        /// use it in percent.
         /// </summary>
         public static double CalcWN7(Player player, double WINRATE, double GAMESPLAYED)
         {
             double tier = player.Tank.Info.Tier;
-            double battles = player.DamageOut.TanksDestroyed;
+            double frags = player.DamageOut.TanksDestroyed;
             double spotts = player.DamageOut.TanksSpotted;
             double decap = player.DecapPoints;
             double damage = player.DamageOut.Damage;
@@ -28,7 +28,7 @@ namespace WRA
             // -1. The weight per kill is 200 at tier 1 and is capped at tier 6, which gives about
             // 465. The last term is zero from tier 5 upwards.
             if (tier != 0 && GAMESPLAYED != 0)
-                return Math.Round(((1240 - 1040/Math.Pow(Math.Min(tier, 6), 0.164))*battles) +
+                return Math.Round(((1240 - 1040/Math.Pow(Math.Min(tier, 6), 0.164))*frags) +
                                   (damage*530)/(184*Math.Exp(0.24*tier) + 130) +
                                   (spotts*125*Math.Min(tier, 3))/3 +
                                   (Math.Min(decap, 2.2)*100) +
@@ -41,7 +41,7 @@ namespace WRA
         public static double CalcWN6(Player player, double WINRATE, double GAMESPLAYED)
         {
             double tier = player.Tank.Info.Tier;
-            double battles = player.DamageOut.TanksDestroyed;
+            double frags = player.DamageOut.TanksDestroyed;
             double spotts = player.DamageOut.TanksSpotted;
             double decap = player.DecapPoints;
             double damage = player.DamageOut.Damage;
@@ -49,7 +49,7 @@ namespace WRA
             // Tier 0 is excluded because Math.Pow(0, 0.164) is zero and the kill weight divides by
             // it. The low-tier term is -300 at tier 1 and 0 from tier 6.
             if (tier != 0)
-                return Math.Round((1240 - 1040 / Math.Pow(Math.Min(tier, 6), 0.164)) * battles
+                return Math.Round((1240 - 1040 / Math.Pow(Math.Min(tier, 6), 0.164)) * frags
                              + (damage * 530) / (184 * Math.Exp(0.24 * tier) + 130)
                              + (spotts * 125)
                              + (Math.Min(decap, 2.2) * 100)
@@ -117,10 +117,10 @@ namespace WRA
         /// </summary>
         public static double CalcEfficiency(Player player)
         {
-            double tier, battles, spotts, capPoints, decap, damage;
+            double tier, frags, spotts, capPoints, decap, damage;
 
             tier = player.Tank.Info.Tier;
-            battles = player.DamageOut.TanksDestroyed;
+            frags = player.DamageOut.TanksDestroyed;
             spotts = player.DamageOut.TanksSpotted;
             capPoints = player.CapPoints;
             decap = player.DecapPoints;
@@ -130,7 +130,7 @@ namespace WRA
             // of 3 ≈ 2.0, which adds about 300.
             return Math.Round((
                                   damage*(10.0/(tier + 2))*(0.23 + 2*tier/100) +
-                                  battles*250 +
+                                  frags*250 +
                                   spotts*150 +
                                   Math.Log(capPoints + 1, 1.732)*150 +
                                   decap*150));
