@@ -212,7 +212,7 @@ namespace WRA
         {
             ID = i;
             Property = p;
-            Type = "string";
+            Type = WRAStatic.PlaceholderType_String;
         }
     }
 

@@ -175,7 +175,7 @@ namespace WRA
                     output = output.Replace(p.ID, ((int)WRACalc.Eval(r, p.Property)).ToString());
                 else if (p.Type == WRAStatic.PlaceholderType_Bool)
                     output = output.Replace(p.ID, GetStringFromBool((bool)WRACalc.Eval(r, p.Property), settings.Renaming));
-                else if (p.Type == "datetime")
+                else if (p.Type == WRAStatic.PlaceholderType_DateTime)
                 {
                 	try
 					{
@@ -194,7 +194,7 @@ namespace WRA
 						output = output.Replace(p.ID, ((DateTime)WRACalc.Eval(r, p.Property)).ToString(WRAStatic.DefaultDateTimeFormattingString));
 					}
                 }
-                else if (p.Type == "timespan")
+                else if (p.Type == WRAStatic.PlaceholderType_TimeSpan)
                 {
                 	try
 					{
