@@ -11,18 +11,18 @@ namespace WRA
     [Serializable()]
     public class ReplayCollection
     {
-        private ObservableCollection<Replay> _replays_a = new ObservableCollection<Replay>();
+        private ObservableCollection<Replay> _Replays = new ObservableCollection<Replay>();
         public ObservableCollection<Replay> Replays
         {
-            get { return _replays_a; }
-            set { _replays_a = value; }
+            get { return _Replays; }
+            set { _Replays = value; }
         }
 
-        private ObservableCollection<Replay> _Favorites_a = new ObservableCollection<Replay>();
+        private ObservableCollection<Replay> _Favorites = new ObservableCollection<Replay>();
         public ObservableCollection<Replay> Favorites
         {
-            get { return _Favorites_a; }
-            set { _Favorites_a = value; }
+            get { return _Favorites; }
+            set { _Favorites = value; }
         }
     }
 }
