@@ -33,20 +33,20 @@ namespace WRA
 
         public static string GetExportString_Excel(this MapDistribution md)
         {
-            string header = "";
+            string result = "";
 
             // The header has seven semicolon-separated fields, with blanks above the percentage
             // columns, so it lines up with each map row.
-            header += string.Format("{0};{1};;{2} A;;{2} B;\n", Properties.Strings.Header_Map, Properties.Strings.Header_Battles, Properties.Strings.Header_Map_Spawn);
+            result += string.Format("{0};{1};;{2} A;;{2} B;\n", Properties.Strings.Header_Map, Properties.Strings.Header_Battles, Properties.Strings.Header_Map_Spawn);
 
             foreach (MapDistributionItem map in md.Maps)
             {
                 // N0 groups the counts by the current culture, e.g. 1234 becomes "1,234" in en-US.
                 // Percentages are written unformatted.
-                header += string.Format("{0};{1:N0};{2};{3:N0};{4};{5:N0};{6}\n", map.Name, map.Count, map.Percentage, map.Count_A, map.Percentage_A, map.Count_B, map.Percentage_B);
+                result += string.Format("{0};{1:N0};{2};{3:N0};{4};{5:N0};{6}\n", map.Name, map.Count, map.Percentage, map.Count_A, map.Percentage_A, map.Count_B, map.Percentage_B);
             }
 
-            return header;
+            return result;
         }
 
         #endregion
