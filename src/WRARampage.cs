@@ -36,9 +36,9 @@ namespace WRA
         }
         public static void HandleUpdateOfTotalRampageStats(Player player, RampageTank updater)
         {
-            foreach (var setobj in GetStatUpdateDictionary(player, updater))
+            foreach (var kvp in GetStatUpdateDictionary(player, updater))
             {
-            	HandlePropertyUpdate(setobj.Key, setobj.Value);
+            	HandlePropertyUpdate(kvp.Key, kvp.Value);
             }
         }
         public static void HandlePropertyUpdate(object setobj, object getobj)
