@@ -75,11 +75,11 @@ namespace WRA
             // Blank text gives 0 silently. Other unparsable text is logged and also gives 0.
             // TryParse follows the number format of the current culture.
             if (Double.TryParse(temp, out result)) return result;
-            else if (String.IsNullOrWhiteSpace(temp)) return (double)0;
+            else if (String.IsNullOrWhiteSpace(temp)) return 0;
             else
             {
                 WRALog.WriteError(string.Format(WRAStatic.Error_JsonParsing_JPropertyParsing, jp.ToString(), "double"));
-                return (double)0;
+                return 0;
             }
         }
 
@@ -91,11 +91,11 @@ namespace WRA
             double result;
 
             if (Double.TryParse(temp, out result)) return result;
-            else if (String.IsNullOrWhiteSpace(temp)) return (double)0;
+            else if (String.IsNullOrWhiteSpace(temp)) return 0;
             else
             {
                 WRALog.WriteError(string.Format(WRAStatic.Error_JsonParsing_PropertyNotFound, property, "double", jo.ToString()));
-                return (double)0;
+                return 0;
             }
         }
 
