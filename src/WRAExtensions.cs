@@ -518,10 +518,6 @@ namespace WRA
             player.DeathCount = jo.GetDouble(0, "deathCount");
             player.VictoryPoints = jo.GetDouble(0, "winPoints");
             player.FlagsDelivered = jo.GetDouble(0, "flagCapture");
-
-            if (jo.ExistsValue("capturingBase")) { var t = jo["capturingBase"]; }
-            if (jo["creditsReplay"] != null) { var t = jo["creditsReplay"]; }
-            if (jo["damageEventList"] != null) { var t = jo["damageEventList"]; }
         }
 
         /// <summary>
