@@ -9,7 +9,7 @@ using Xunit;
 namespace WRA.Tests
 {
     /// <summary>
-    /// The replay parse as GetReplayFromFile (MainWindow.cs) runs it on the converter's JSON.
+    /// The replay parse as GetReplayFromFile (MainWindow.ReplayParsing.cs) runs it on the converter's JSON.
     /// GetIntGameVersion is a MainWindow member and MainWindow is a WPF type, so the version stays 0.0.0.0.
     /// </summary>
     public class ParseTests
