@@ -321,8 +321,8 @@ namespace WRA
             int[] results = new int[] { 0, 0 };
             bool[] arguments = (bool[])e.Argument;
 
-            string i = "Found {0} {1}. Loaded {2} successfully, failed to load {3}.";
-            string j = "Found {0} new {1}. Loaded {2} successfully, failed to load {3}.";
+            string loadedFormat = "Found {0} {1}. Loaded {2} successfully, failed to load {3}.";
+            string updatedFormat = "Found {0} new {1}. Loaded {2} successfully, failed to load {3}.";
             ReplayExportData Cache_Replays = new ReplayExportData();
             ReplayExportData Cache_Favorites = new ReplayExportData();
 
@@ -362,7 +362,7 @@ namespace WRA
                     WRALog.WriteInfo("Loading Replays");
                     results = ProcessReplaysInFolder(settings.Replays, Replays, FailedReplays, arguments[2], Cache_Replays, "Replay",
                         WRA.Properties.Strings.PopUp_LoadingReplays, e);
-                    WRALog.WriteInfo(string.Format(i, (results[0] + results[1]).ToString("N0"), "Replays", results[0].ToString("N0"),
+                    WRALog.WriteInfo(string.Format(loadedFormat, (results[0] + results[1]).ToString("N0"), "Replays", results[0].ToString("N0"),
                         results[1].ToString("N0")));
                 }
                 else
@@ -370,7 +370,7 @@ namespace WRA
                     WRALog.WriteInfo("Updating Replays");
                     results = ProcessReplaysInFolder(settings.Replays, Replays, FailedReplays, arguments[2], Cache_Replays, "Replay",
                       WRA.Properties.Strings.PopUp_UpdatingReplays, e);
-                    WRALog.WriteInfo(string.Format(j, (results[0] + results[1]).ToString("N0"), "Replays", results[0].ToString("N0"),
+                    WRALog.WriteInfo(string.Format(updatedFormat, (results[0] + results[1]).ToString("N0"), "Replays", results[0].ToString("N0"),
                          results[1].ToString("N0")));
                 }
             }
@@ -383,7 +383,7 @@ namespace WRA
                     WRALog.WriteInfo("Loading Favorites");
                     results = ProcessReplaysInFolder(settings.Favorites, Favorites, FailedFavorites, arguments[2], Cache_Favorites, "Favorite",
                         WRA.Properties.Strings.PopUp_LoadingFavorites, e);
-                    WRALog.WriteInfo(string.Format(i, (results[0] + results[1]).ToString("N0"), "Favorites", results[0].ToString("N0"),
+                    WRALog.WriteInfo(string.Format(loadedFormat, (results[0] + results[1]).ToString("N0"), "Favorites", results[0].ToString("N0"),
                         results[1].ToString("N0")));
                 }
                 else
@@ -391,7 +391,7 @@ namespace WRA
                     WRALog.WriteInfo("Updating Favorites");
                     results = ProcessReplaysInFolder(settings.Favorites, Favorites, FailedFavorites, arguments[2], Cache_Favorites, "Favorite",
                       WRA.Properties.Strings.PopUp_UpdatingFavorites, e);
-                    WRALog.WriteInfo(string.Format(j, (results[0] + results[1]).ToString("N0"), "Favorites", results[0].ToString("N0"),
+                    WRALog.WriteInfo(string.Format(updatedFormat, (results[0] + results[1]).ToString("N0"), "Favorites", results[0].ToString("N0"),
                          results[1].ToString("N0")));
                 }
             }
