@@ -555,10 +555,10 @@ namespace WRA
                     }
 
                     sw.Stop();
-                    // elapsedSeconds is really a rate: files per second for this one file, e.g.
+                    // filesPerSecond is the rate for this one file, e.g.
                     // 0.05 s gives 20.00. The first cachedred.Replays.Count iterations count as
                     // cache hits and are left out of the time sum s.
-                    double elapsedSeconds = 1.0 / sw.Elapsed.TotalSeconds;
+                    double filesPerSecond = 1.0 / sw.Elapsed.TotalSeconds;
                     s += (i >= cachedred.Replays.Count) ? sw.Elapsed.TotalSeconds : 0;
                     // Worked example: 100 files past the cached count took 5 s, so the speed is
                     // 20/s. With 400 files left that is 20 s, shown as minutes 0 and seconds 20.
@@ -570,7 +570,7 @@ namespace WRA
                     string pt_sub = (i) < cachedred.Replays.Count ? WRA.Properties.Strings.Text_Loading_FromCache :
                         string.Format(WRA.Properties.Strings.Text_Loading_ETASpeed, minutes.ToString("N0").PadLeft(2, ' '),
                         seconds.ToString("N0").PadLeft(2, ' '),
-                        elapsedSeconds.ToString("N2").PadLeft(5, ' '), loadingSpeed.ToString("N2").PadLeft(5, ' '));
+                        filesPerSecond.ToString("N2").PadLeft(5, ' '), loadingSpeed.ToString("N2").PadLeft(5, ' '));
                     // Integer percentage: i = 50 and c = 200 gives 25. c is at least 1 inside the
                     // loop. The shown counter i starts at 0.
                     worker.ReportProgress(i * 100 / c, new object[] { pt, pt_sub, TaskbarItemProgressState.Normal, false });
