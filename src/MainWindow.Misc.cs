@@ -177,7 +177,7 @@ namespace WRA
         {
             ProgressBar_Loading.Value = e.ProgressPercentage;
             // Taskbar progress runs from 0 to 1, so a value of 50 percent becomes 0.5.
-            TaskbarItemInfo.ProgressValue = Convert.ToDouble(Convert.ToDouble(e.ProgressPercentage) / 100.0);
+            TaskbarItemInfo.ProgressValue = Convert.ToDouble(e.ProgressPercentage) / 100.0;
             ProgressTB_Loading.Text = (String)e.UserState;
         }
 

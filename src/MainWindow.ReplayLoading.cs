@@ -300,7 +300,7 @@ namespace WRA
             SetProgressBarsType((TaskbarItemProgressState)userstate[2], (bool)userstate[3], false);
             ProgressBar_Loading.Value = e.ProgressPercentage;
             // The taskbar value ranges from 0 to 1, so a percentage of 45 becomes 0.45.
-            TaskbarItemInfo.ProgressValue = System.Convert.ToDouble(System.Convert.ToDouble(e.ProgressPercentage) / 100.0);
+            TaskbarItemInfo.ProgressValue = System.Convert.ToDouble(e.ProgressPercentage) / 100.0;
             ProgressTB_Loading.Text = (string)userstate[0];
             ProgressTB_Sub.Text = (string)userstate[1];
         }
@@ -662,7 +662,7 @@ namespace WRA
             object[] userstate = (object[])e.UserState;
             SetProgressBarsType((TaskbarItemProgressState)userstate[2], (bool)userstate[3], false);
             ProgressBar_Loading.Value = e.ProgressPercentage;
-            TaskbarItemInfo.ProgressValue = System.Convert.ToDouble(System.Convert.ToDouble(e.ProgressPercentage) / 100.0);
+            TaskbarItemInfo.ProgressValue = System.Convert.ToDouble(e.ProgressPercentage) / 100.0;
             ProgressTB_Loading.Text = (string)userstate[0];
             ProgressTB_Sub.Text = (string)userstate[1];
         }
@@ -748,7 +748,7 @@ namespace WRA
             object[] userstate = (object[])e.UserState;
             SetProgressBarsType((TaskbarItemProgressState)userstate[2], (bool)userstate[3], false);
             ProgressBar_Loading.Value = e.ProgressPercentage;
-            TaskbarItemInfo.ProgressValue = System.Convert.ToDouble(System.Convert.ToDouble(e.ProgressPercentage) / 100.0);
+            TaskbarItemInfo.ProgressValue = System.Convert.ToDouble(e.ProgressPercentage) / 100.0;
             ProgressTB_Loading.Text = (string)userstate[0];
             ProgressTB_Sub.Text = (string)userstate[1];
         }
