@@ -265,7 +265,7 @@ namespace WRA
                 if (worker_stats.CancellationPending) { e.Cancel = true; return; }
                 // Integer percentage: i = 3 of count = 8 gives 300 / 8 = 37. Inside the loop it
                 // stays below 100.
-                worker_stats.ReportProgress((Int32)((i * 100) / count), new Object[] { header, Properties.Strings.Header_Global, TaskbarItemProgressState.Normal, false });
+                worker_stats.ReportProgress((i * 100) / count, new Object[] { header, Properties.Strings.Header_Global, TaskbarItemProgressState.Normal, false });
 
                 // This must run before the matching matchmaking call. That call uses First() on
                 // the child with this ID and throws if none has been added.
@@ -273,19 +273,19 @@ namespace WRA
                 HandleStatItemMatchMakingUpdateOfList(stats.Global, replay, "");
 
                 if (worker_stats.CancellationPending) { e.Cancel = true; return; }
-                worker_stats.ReportProgress((Int32)((i * 100) / count), new Object[] { header, Properties.Strings.Header_Map, TaskbarItemProgressState.Normal, false });
+                worker_stats.ReportProgress((i * 100) / count, new Object[] { header, Properties.Strings.Header_Map, TaskbarItemProgressState.Normal, false });
 
                 HandleStatItemUpdateOfList(stats.Maps, replay, replay.Map.ID, replay.Map.Name, replay.Map.Name);
                 HandleStatItemMatchMakingUpdateOfList(stats.Maps, replay, replay.Map.ID);
 
                 if (worker_stats.CancellationPending) { e.Cancel = true; return; }
-                worker_stats.ReportProgress((Int32)((i * 100) / count), new Object[] { header, Properties.Strings.Header_Nation, TaskbarItemProgressState.Normal, false });
+                worker_stats.ReportProgress((i * 100) / count, new Object[] { header, Properties.Strings.Header_Nation, TaskbarItemProgressState.Normal, false });
 
                 HandleStatItemUpdateOfList(stats.Nations, replay, replay.Player.Tank.Nation.ID, replay.Player.Tank.Nation.Name, replay.Player.Tank.Nation.Name);
                 HandleStatItemMatchMakingUpdateOfList(stats.Nations, replay, replay.Player.Tank.Nation.ID);
 
                 if (worker_stats.CancellationPending) { e.Cancel = true; return; }
-                worker_stats.ReportProgress((Int32)((i * 100) / count), new Object[] { header, Properties.Strings.Header_Tank, TaskbarItemProgressState.Normal, false });
+                worker_stats.ReportProgress((i * 100) / count, new Object[] { header, Properties.Strings.Header_Tank, TaskbarItemProgressState.Normal, false });
 
                 // The tank overload also stores the nation ID as a secondary ID on a new tank
                 // entry.
