@@ -249,8 +249,8 @@ namespace WRA
             Thread.CurrentThread.CurrentCulture = new CultureInfo(settings.CultureName);
             Thread.CurrentThread.CurrentUICulture = new CultureInfo(settings.UICultureName);
 
-            object[] o = (object[])e.Argument;
-            List<Replay> replays = (List<Replay>)o[0];
+            object[] arguments = (object[])e.Argument;
+            List<Replay> replays = (List<Replay>)arguments[0];
             // With no replays the loop is skipped, so the percentage division below never sees
             // zero.
             int count = replays.Count;
@@ -334,7 +334,7 @@ namespace WRA
             //sort map dist items (which also changes the statitem order)
             stats.MapDistribution.Maps.Sort((x, y) => CompareStatItemNames(x.Name, y.Name));
 
-            e.Result = new object[] { o[0], o[1], stats };
+            e.Result = new object[] { arguments[0], arguments[1], stats };
         }
         /// <summary>
         /// A name equal to Header_Global or Header_Total always compares as greater, so an
