@@ -605,21 +605,21 @@ namespace WRA
             WRALog.WriteInfo(@"Updating tab item headers with replay/favorites total and filtered counts");
 
             //get list count of both lists
-            double listcount1 = Replays.Count;
-            double listcount2 = Replays.Count(x => ReplayFilter(x));
-            double listcount3 = Favorites.Count;
-            double listcount4 = Favorites.Count(x => ReplayFilter(x));
+            double replaysTotal = Replays.Count;
+            double replaysFiltered = Replays.Count(x => ReplayFilter(x));
+            double favoritesTotal = Favorites.Count;
+            double favoritesFiltered = Favorites.Count(x => ReplayFilter(x));
 
             //set tab item headers
-            if (listcount2 == listcount1)
-                TB_TabReplays_Header_Count.Text = String.Format("({0} | {1})", listcount2, WRACalc.GetFileSizeFromDouble(Replays.Sum((x) => (x.FileSize)), Properties.Strings.Text_MB));
+            if (replaysFiltered == replaysTotal)
+                TB_TabReplays_Header_Count.Text = String.Format("({0} | {1})", replaysFiltered, WRACalc.GetFileSizeFromDouble(Replays.Sum((x) => (x.FileSize)), Properties.Strings.Text_MB));
             else
-                TB_TabReplays_Header_Count.Text = String.Format("({0}/{1} | {2})", listcount2, listcount1, WRACalc.GetFileSizeFromDouble(Replays.Where((x) => ReplayFilter(x)).Sum((x) => x.FileSize), Properties.Strings.Text_MB));
+                TB_TabReplays_Header_Count.Text = String.Format("({0}/{1} | {2})", replaysFiltered, replaysTotal, WRACalc.GetFileSizeFromDouble(Replays.Where((x) => ReplayFilter(x)).Sum((x) => x.FileSize), Properties.Strings.Text_MB));
 
-            if (listcount4 == listcount3)
-                TB_TabFavorites_Header_Count.Text = String.Format("({0} | {1})", listcount4, WRACalc.GetFileSizeFromDouble(Favorites.Sum((x) => (x.FileSize)), Properties.Strings.Text_MB));
+            if (favoritesFiltered == favoritesTotal)
+                TB_TabFavorites_Header_Count.Text = String.Format("({0} | {1})", favoritesFiltered, WRACalc.GetFileSizeFromDouble(Favorites.Sum((x) => (x.FileSize)), Properties.Strings.Text_MB));
             else
-                TB_TabFavorites_Header_Count.Text = String.Format("({0}/{1} | {2})", listcount4, listcount3, WRACalc.GetFileSizeFromDouble(Favorites.Where((x) => ReplayFilter(x)).Sum((x) => x.FileSize), Properties.Strings.Text_MB));
+                TB_TabFavorites_Header_Count.Text = String.Format("({0}/{1} | {2})", favoritesFiltered, favoritesTotal, WRACalc.GetFileSizeFromDouble(Favorites.Where((x) => ReplayFilter(x)).Sum((x) => x.FileSize), Properties.Strings.Text_MB));
 
         }
 
