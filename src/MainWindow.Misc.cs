@@ -199,16 +199,16 @@ namespace WRA
             if (settings.CacheReplays)
             {
                 worker_shutdown.ReportProgress(0, "#caching replays");
-                ReplayExportData red1 = new ReplayExportData();
+                ReplayExportData replaydata = new ReplayExportData();
                 // ToList takes a snapshot, so the saved cache holds the collection as it was when
                 // this line ran.
-                red1.Replays = Replays.ToList();
-                XMLManager.Save(red1, WRAStatic.CacheFile_Replays);
+                replaydata.Replays = Replays.ToList();
+                XMLManager.Save(replaydata, WRAStatic.CacheFile_Replays);
 
                 worker_shutdown.ReportProgress(50, "#caching favorites");
-                ReplayExportData red2 = new ReplayExportData();
-                red2.Replays = Favorites.ToList();
-                XMLManager.Save(red2, WRAStatic.CacheFile_Favorites);
+                ReplayExportData favoritedata = new ReplayExportData();
+                favoritedata.Replays = Favorites.ToList();
+                XMLManager.Save(favoritedata, WRAStatic.CacheFile_Favorites);
             }
             worker_shutdown.ReportProgress(100, "#done!");
         }
