@@ -137,12 +137,12 @@ namespace WRA
                  *  use bit to get tankid and countrytag
                  */
                 
-                long data1 = Convert.ToInt64(item.GetString("IDNum"));
+                long idNum = Convert.ToInt64(item.GetString("IDNum"));
                 // The bit fields of IDNum are read as follows: bits 8–23 hold the tank number and
                 // bits 4–7 the nation. For example, IDNum 5137 gives 5137 >> 8 = 20 for the tank,
                 // and (5137 >> 4) & 15 = 321 & 15 = 1 for the nation.
-                double numID_Tank = (data1 >> 8) & 65535L;
-                double numID_Nation = (data1 >> 4) & 15L;
+                double numID_Tank = (idNum >> 8) & 65535L;
+                double numID_Nation = (idNum >> 4) & 15L;
 
                 // Both numbers are whole, so double.ToString() writes them without decimals ("20",
                 // "1"), matching the string IDs read from the XML attributes.
