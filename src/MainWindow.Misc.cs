@@ -75,7 +75,7 @@ namespace WRA
             try
             {
                 System.Net.WebClient Client = new System.Net.WebClient();
-                String data1 = Client.DownloadString(url);
+                Client.DownloadString(url);
                 return true;
             }
             catch
