@@ -685,7 +685,7 @@ namespace WRA
                 DataGridColumn dgc_F = DG_Favorites.Columns[i];
                 // When saveDefault is set, visibility comes from the built-in default path list
                 // rather than the grid's current state.
-                var isvisible = (saveDefault) ? GetDefaultIsVisibleSortMemberPath((String)dgc_R.SortMemberPath) : VisToBool(dgc_R.Visibility);
+                var isvisible = (saveDefault) ? GetDefaultIsVisibleSortMemberPath(dgc_R.SortMemberPath) : VisToBool(dgc_R.Visibility);
                 ColumnData cd = new ColumnData(dgc_R.DisplayIndex, dgc_R.SortMemberPath, dgc_F.ActualWidth, dgc_R.ActualWidth, isvisible);
                 
                 //if old column was toggled for export - set that value also on the new one
