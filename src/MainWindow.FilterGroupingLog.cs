@@ -322,18 +322,18 @@ namespace WRA {
             string[] lines = WRALog.ReadLog().Split('\n');
             foreach (String linestr in lines) {
                 if (linestr.Length > 0) {
-                    int i1 = linestr.IndexOf('[');
-                    int ii1 = linestr.IndexOf(']');
+                    int openBracket = linestr.IndexOf('[');
+                    int closeBracket = linestr.IndexOf(']');
                     // Each non-empty log line must look like "[time] [level] message". For
                     // "[12:00] [INFO] Loaded" this gives timestamp "12:00", level "INFO" and
                     // message "Loaded". A line without both bracket pairs makes Substring throw.
-                    String timestamp = linestr.Substring(i1 + 1, ii1 - i1 - 1);
-                    i1 = linestr.IndexOf('[', i1 + 1);
-                    ii1 = linestr.IndexOf(']', ii1 + 1);
-                    String level = linestr.Substring(i1 + 1, ii1 - i1 - 1);
+                    String timestamp = linestr.Substring(openBracket + 1, closeBracket - openBracket - 1);
+                    openBracket = linestr.IndexOf('[', openBracket + 1);
+                    closeBracket = linestr.IndexOf(']', closeBracket + 1);
+                    String level = linestr.Substring(openBracket + 1, closeBracket - openBracket - 1);
                     // Skips the closing bracket and the single separator character after the
                     // level.
-                    String line = linestr.Substring(ii1 + 2);
+                    String line = linestr.Substring(closeBracket + 2);
                     // Splitting on '\n' leaves the '\r' of a CRLF line ending, so it is removed
                     // here.
                     lis.Add(new LogItem(timestamp, level, line.Replace("\r", "")));
