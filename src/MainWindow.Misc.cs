@@ -766,12 +766,12 @@ namespace WRA
             {
                 if (cd.SortMemberPath.StartsWith("Player.") || cd.SortMemberPath.StartsWith("Ratings."))
                 {
-                    ColumnData cd1 = new ColumnData();
-                    cd1.Name = cd.Name;
-                    cd1.SortMemberPath = cd.SortMemberPath;
-                    cd1.Type = cd.Type;
-                    cd1.DisplayIndex = cd.DisplayIndex;
-                    settings.Export.Columns_Team.Add(cd1);
+                    ColumnData teamColumn = new ColumnData();
+                    teamColumn.Name = cd.Name;
+                    teamColumn.SortMemberPath = cd.SortMemberPath;
+                    teamColumn.Type = cd.Type;
+                    teamColumn.DisplayIndex = cd.DisplayIndex;
+                    settings.Export.Columns_Team.Add(teamColumn);
                 }
             }
         }

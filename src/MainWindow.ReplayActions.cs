@@ -60,13 +60,13 @@ namespace WRA
                 // Each export column is a new ColumnData, so the export list and settings.Columns
                 // hold different objects. Only Name, SortMemberPath, Type and DisplayIndex are
                 // carried over; any other property keeps its default.
-                ColumnData i = new ColumnData();
-                i.Name = cd.Name;
-                i.SortMemberPath = cd.SortMemberPath;
-                i.Type = cd.Type;
-                i.DisplayIndex = cd.DisplayIndex;
+                ColumnData exportColumn = new ColumnData();
+                exportColumn.Name = cd.Name;
+                exportColumn.SortMemberPath = cd.SortMemberPath;
+                exportColumn.Type = cd.Type;
+                exportColumn.DisplayIndex = cd.DisplayIndex;
                 if (!excluded.Any(x => cd.SortMemberPath == x))
-                    settings.Export.Stats.Columns.Add(i);
+                    settings.Export.Stats.Columns.Add(exportColumn);
             }
         }
 
